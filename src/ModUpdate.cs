@@ -21,12 +21,8 @@ namespace Mod
 
         public override void Load(ValuesDictionary valuesDictionary)
         {
-            // Registration is skipped once StarCreature.IsLoad is set, so creatures are not added
-            // again on later world loads.
-            if (!StarCreature.IsLoad)
-            {
-                StarCreature.AddEntity(Project.FindSubsystem<SubsystemCreatureSpawn>());
-            }
+            // Every world registers the creature types on its own spawner, bound to its own terrain.
+            StarCreature.AddEntity(Project.FindSubsystem<SubsystemCreatureSpawn>());
         }
     }
 }

@@ -14,6 +14,7 @@ namespace Mod
     //以StarCreature为名的插件
     public class StarCreature
     {
+        public enum PartBit { Space = 2 }
         /// <summary>
         /// This registers every creature type on the spawn subsystem. Each suitability function
         /// returns a weight: an outside-range fallback such as 0.01 keeps a rare spawn chance,
