@@ -23,6 +23,10 @@ namespace Mod
 
         private float m_reach;
 
+        // The longest delay asked for, counted down here: ComponentBuff sets AttackDelay back to 0
+        // as soon as a stun ends, which must not cut short the 2 s it asked for on top.
+        private float m_hold;
+
         public float m_chaseNonPlayerProbability;
 
         public float AttackDelay { get; set; }
@@ -32,7 +36,8 @@ namespace Mod
         public void Update(float dt)
         {
             ComponentCreatureModel model = m_componentCreature.ComponentCreatureModel;
-            if (AttackDelay > 0f || m_componentCreature.ComponentHealth.Health <= 0f)
+            m_hold = MathUtils.Max(m_hold - dt, AttackDelay);
+            if (m_hold > 0f || m_componentCreature.ComponentHealth.Health <= 0f)
             {
                 AttackDelay = MathUtils.Max(AttackDelay - dt, 0f);
                 m_target = null;

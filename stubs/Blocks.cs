@@ -200,13 +200,13 @@ public static class BlocksManager
         => primitivesRenderer.Draws.Add(new DrawRecord { Kind = "Mesh", Item = blockMesh, Color = color, Size = size, Matrix = matrix });
 
     public static void DrawMeshBlock(PrimitivesRenderer3D primitivesRenderer, BlockMesh blockMesh, Texture2D texture, Color color, float size, ref Matrix matrix, DrawBlockEnvironmentData environmentData)
-        => DrawMeshBlock(primitivesRenderer, blockMesh, color, size, ref matrix, environmentData);
+        => primitivesRenderer.Draws.Add(new DrawRecord { Kind = "Mesh", Item = blockMesh, Color = color, Size = size, Matrix = matrix, Texture = texture });
 
     public static void DrawCubeBlock(PrimitivesRenderer3D primitivesRenderer, int value, Vector3 size, ref Matrix matrix, Color color, Color topColor, DrawBlockEnvironmentData environmentData)
         => primitivesRenderer.Draws.Add(new DrawRecord { Kind = "Cube", Item = value, Color = color, Size = size.X, Matrix = matrix });
 
     public static void DrawFlatBlock(PrimitivesRenderer3D primitivesRenderer, int value, float size, ref Matrix matrix, Texture2D texture, Color color, bool isEmissive, DrawBlockEnvironmentData environmentData)
-        => primitivesRenderer.Draws.Add(new DrawRecord { Kind = "Flat", Item = value, Color = color, Size = size, Matrix = matrix });
+        => primitivesRenderer.Draws.Add(new DrawRecord { Kind = "Flat", Item = value, Color = color, Size = size, Matrix = matrix, Texture = texture });
 }
 
 public struct BlockMeshVertex

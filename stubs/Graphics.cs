@@ -49,7 +49,7 @@ namespace Engine.Graphics
         }
     }
 
-    // One recorded draw call (Kind: "Mesh", "Cube", "Flat", "Text", "Line"; Item: mesh, block value or text).
+    // One recorded draw call (Kind: "Mesh", "Cube", "Flat", "Text", "Line"; Item: mesh, block value or text; Texture if given).
     public class DrawRecord
     {
         public string Kind;
@@ -58,6 +58,7 @@ namespace Engine.Graphics
         public float Size;
         public Matrix Matrix;
         public Vector3 Position, End;
+        public Texture2D Texture;
     }
 
     public class PrimitivesRenderer3D
