@@ -67,7 +67,6 @@ namespace Mod
                 strike.LightningStrikeBrightness = MathUtils.Max(strike.LightningStrikeBrightness - m_fadeSpeed * dt, 0f);
                 if (strike.LightningStrikeBrightness <= 0f)
                 {
-                    strike.LightningStrikePosition = null;
                     m_lightningStrikes.RemoveAt(i);
                 }
             }
@@ -77,12 +76,9 @@ namespace Mod
         {
             foreach (LightningStrike strike in m_lightningStrikes)
             {
-                if (strike.LightningStrikePosition != null)
-                {
-                    Vector3 position = strike.LightningStrikePosition.Value;
-                    int c = (int)(255f * strike.LightningStrikeBrightness);
-                    m_subsystemModelsRenderer.PrimitivesRenderer.FlatBatch().QueueLine(position + new Vector3(0f, m_boltHeight, 0f), position, new Color(c, c, c, c));
-                }
+                Vector3 position = strike.LightningStrikePosition.Value;
+                int c = (int)(255f * strike.LightningStrikeBrightness);
+                m_subsystemModelsRenderer.PrimitivesRenderer.FlatBatch().QueueLine(position + new Vector3(0f, m_boltHeight, 0f), position, new Color(c, c, c, c));
             }
         }
 

@@ -10,7 +10,7 @@ namespace Game;
 
 public enum FoodType { None }
 
-public enum BlockDigMethod { None, Shovel, Quarry, Hack }
+public enum BlockDigMethod { None }
 
 public class Block
 {

@@ -90,7 +90,6 @@ namespace Game
         public float AirCapacity { get; set; }
         public float CorpseDuration { get; set; }
         public double? DeathTime { get; set; }
-        public object CauseOfDeath { get; private set; }
 
         public override void Load(ValuesDictionary valuesDictionary, IdToEntityMap idToEntityMap)
         {
@@ -112,11 +111,7 @@ namespace Game
         {
             if (Health <= 0f || amount <= 0f) return;
             Health = MathUtils.Max(Health - amount, 0f);
-            if (Health == 0f)
-            {
-                DeathTime = m_subsystemGameInfo.TotalElapsedGameTime;
-                CauseOfDeath = cause;
-            }
+            if (Health == 0f) DeathTime = m_subsystemGameInfo.TotalElapsedGameTime;
             if (attacker != null) Attacked?.Invoke(attacker);
         }
     }
@@ -222,8 +217,8 @@ namespace Game
 
     public class ComponentInventory : ComponentInventoryBase, IInventory
     {
-        public int[] SlotValues = new int[0];
-        public int[] SlotCounts = new int[0];
+        int[] SlotValues = new int[0];
+        int[] SlotCounts = new int[0];
 
         public int ActiveSlotIndex { get; set; }
         public int SlotsCount => SlotValues.Length;

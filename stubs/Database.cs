@@ -25,7 +25,7 @@ namespace TemplatesDatabase
         public Guid Guid;
         public DatabaseObjectType Type;
         public string Value;
-        public string InheritanceParentRef;
+        internal string InheritanceParentRef;
         public DatabaseObject NestingParent;
         public DatabaseObject InheritanceParent;
         public List<DatabaseObject> Children = new List<DatabaseObject>();
@@ -66,7 +66,7 @@ namespace TemplatesDatabase
     public class Database
     {
         public DatabaseObject Root;
-        public Dictionary<string, DatabaseObjectType> Types = new Dictionary<string, DatabaseObjectType>();
+        private Dictionary<string, DatabaseObjectType> Types = new Dictionary<string, DatabaseObjectType>();
 
         public Database()
         {
@@ -128,8 +128,6 @@ namespace TemplatesDatabase
         public DatabaseObject DatabaseObject { get; set; }
 
         public IEnumerable<object> Values => m_values.Values;
-
-        public bool ContainsKey(string name) => m_values.ContainsKey(name);
 
         public T GetValue<T>(string name)
         {
@@ -199,10 +197,7 @@ namespace Game
     [AttributeUsage(AttributeTargets.Class)]
     public class PluginLoaderAttribute : Attribute
     {
-        public string Name;
-        public string Description;
-        public uint Version;
-        public PluginLoaderAttribute(string name, string description, uint version) { Name = name; Description = description; Version = version; }
+        public PluginLoaderAttribute(string name, string description, uint version) { }
     }
 
     public class ModEntry

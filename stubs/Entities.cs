@@ -157,12 +157,9 @@ namespace Game
 {
     public enum UpdateOrder
     {
-        Input = -10,
         Default = 0,
-        Locomotion = 5,
         Body = 8,
-        CreatureModels = 10,
-        Views = 20
+        CreatureModels = 10
     }
 
     public interface IUpdateable

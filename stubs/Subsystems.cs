@@ -68,7 +68,6 @@ namespace Game
     // A view from a position along a direction (world up is +Y; forward is -Z in view space).
     public class Camera
     {
-        public Vector3 ViewPosition { get; }
         public Vector3 ViewDirection { get; }
         public Vector3 ViewUp { get; }
         public Matrix ViewMatrix { get; }
@@ -83,7 +82,6 @@ namespace Game
             r = Vector3.Normalize(r.LengthSquared() > 1e-6f ? r : Vector3.Cross(f, Vector3.UnitZ));
             Vector3 u = Vector3.Cross(r, f);
             Vector3 p = position;
-            ViewPosition = p;
             ViewDirection = f;
             ViewUp = u;
             InvertedViewMatrix = new Matrix(r.X, r.Y, r.Z, 0, u.X, u.Y, u.Z, 0, -f.X, -f.Y, -f.Z, 0, p.X, p.Y, p.Z, 1);
