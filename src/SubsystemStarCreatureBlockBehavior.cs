@@ -103,6 +103,15 @@ namespace Mod
                     buffProb = attackBehavior.m_chaseNonPlayerProbability;
                 }
             }
+            // A spawn ball makes one creature of its template in the cell where it lands and is
+            // used up.
+            if (Terrain.ExtractContents(value) == DiamondChunkBlock.Index && StarCreature.GetBlockType(value, (int)StarCreature.PartBit.Space) == 2)
+            {
+                DiamondChunkBlock.BallType ballType = ((DiamondChunkBlock)BlocksManager.Blocks[DiamondChunkBlock.Index]).GetBallType(Terrain.ExtractData(value));
+                Point3 point = new Point3(Terrain.ToCell(worldItem.Position.X), Terrain.ToCell(worldItem.Position.Y), Terrain.ToCell(worldItem.Position.Z));
+                Project.FindSubsystem<SubsystemCreatureSpawn>(throwOnError: true).SpawnCreatures(new SubsystemCreatureSpawn.CreatureType(ballType.TemplateName, SpawnLocationType.Surface, false, false), ballType.TemplateName, point, 1);
+                return true;
+            }
             // A LoongLance that stops on something other than a body moves its owner to the impact
             // point, unless it is in water.
             if (StarCreature.GetCraftingIdByValue(value) == "LoongLance")

@@ -123,6 +123,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ThrownBallsMakeTheirCreaturesWhereTheyLand()
+        {
+            foreach (int ball in new[] { 1, 17, 19 })
+            {
+                p.FindSubsystem<SubsystemTerrain>().Terrain.SetCellValueFast(ball, 0, 0, 1);
+                p.FindSubsystem<SubsystemProjectiles>().FireProjectile(Terrain.MakeBlockValue(111, 0, 2 | ball << 4), new Vector3(ball + 0.5f, 3.5f, 0.5f), new Vector3(0f, -5f, 0f), null);
+            }
+            Fly();
+            Assert.Equal(new[] { ("BumbleBee", 1.5f), ("OptimusPrime_Vehicle", 17.5f), ("OptimusPrime", 19.5f) },
+                p.Entities.Select(e => (e.ValuesDictionary.DatabaseObject.Name, e.FindComponent<ComponentBody>().Position.X)));
+            Assert.All(p.Entities, e => Assert.Equal(1f, e.FindComponent<ComponentBody>().Position.Y));
+            Assert.Empty(p.FindSubsystem<SubsystemPickables>().Pickables);
+        }
+
+        [Fact]
         public void TrailEndsAfterItsParticles()
         {
             Throw("XWShield");
