@@ -13,6 +13,8 @@ namespace Mod
     {
         private ComponentBody m_componentBody;
 
+        private ComponentMount m_componentMount;
+
         private float m_walkSpeed;
 
         private float m_turnSpeed;
@@ -35,6 +37,14 @@ namespace Mod
 
         public void Update(float dt)
         {
+            // A vehicle nobody rides is at rest: the last rider's orders are dropped.
+            if (m_componentMount.Rider == null)
+            {
+                TurnOrder = 0f;
+                MoveOrder = 0f;
+                JumpOrder = 0f;
+                FlyOrder = null;
+            }
             // Turning is a yaw about the vertical axis; a positive order turns right.
             if (TurnOrder != 0f)
             {
@@ -61,6 +71,7 @@ namespace Mod
         {
             base.Load(valuesDictionary, idToEntityMap);
             m_componentBody = Entity.FindComponent<ComponentBody>(throwOnError: true);
+            m_componentMount = Entity.FindComponent<ComponentMount>(throwOnError: true);
             FlyEnable = valuesDictionary.GetValue<bool>("FlyEnable");
             m_walkSpeed = valuesDictionary.GetValue<float>("WalkSpeed");
             m_turnSpeed = valuesDictionary.GetValue<float>("TurnSpeed");

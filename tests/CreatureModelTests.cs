@@ -78,6 +78,21 @@ namespace Tests
             Assert.Equal(rate == 0f ? 0.075f : m.MovementAnimationPhase, m.TailPhase, 3);
         }
 
+        [Theory]
+        [InlineData("OptimusPrime")]
+        [InlineData("OptimusPrime_Vehicle")]
+        public void SpawnedCreatureFadesIn(string template)
+        {
+            Project p = TestHost.World();
+            var m = TestHost.Spawn(p, template, Vector3.Zero).FindComponent<ComponentModel>();
+            p.Update(0.05f);
+            p.Draw(Cam);
+            Assert.InRange(m.Opacity.Value, 0f, 0.1f);
+            TestHost.Run(p, 2f);
+            p.Draw(Cam);
+            Assert.Equal(1f, m.Opacity);
+        }
+
         [Fact]
         public void AttackHitsOncePerCycleAndPunchesAlternateHands()
         {

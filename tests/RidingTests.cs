@@ -40,6 +40,21 @@ namespace Tests
             Assert.False(Same(leg, Bone(v, "Leg1")));
         }
 
+        [Fact]
+        public void VehicleLeftByItsRiderComesToRest()
+        {
+            var (p, pl, v) = Ride();
+            var body = v.FindComponent<ComponentBody>();
+            Input(pl, 1, 0, 1);
+            TestHost.Run(p, 0.5f);
+            pl.FindComponent<ComponentRider>().Mount = null;
+            p.Update(0.05f);
+            (Vector3, Quaternion) at = (body.Position, body.Rotation);
+            TestHost.Run(p, 0.5f);
+            Assert.Equal(at, (body.Position, body.Rotation));
+            Assert.True(at.Item1.Z < -1f);
+        }
+
         [Theory]
         [InlineData(1f, 0f, false, 0f, false, 0)]
         [InlineData(0f, 1f, false, 0f, true, 1)]
