@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Engine;
 using Game;
 using GameEntitySystem;
@@ -27,6 +28,9 @@ namespace Mod
         // as soon as a stun ends, which must not cut short the 2 s it asked for on top.
         private float m_hold;
 
+        // Creatures in reach that the roll declined: each is rolled for once until it leaves reach.
+        private HashSet<ComponentCreature> m_declined = new HashSet<ComponentCreature>();
+
         public float m_chaseNonPlayerProbability;
 
         public float AttackDelay { get; set; }
@@ -36,6 +40,7 @@ namespace Mod
         public void Update(float dt)
         {
             ComponentCreatureModel model = m_componentCreature.ComponentCreatureModel;
+            m_declined.RemoveWhere(c => !IsInReach(c));
             m_hold = MathUtils.Max(m_hold - dt, AttackDelay);
             if (m_hold > 0f || m_componentCreature.ComponentHealth.Health <= 0f)
             {
@@ -99,13 +104,18 @@ namespace Mod
                     // A player in reach is always attacked.
                     return creature;
                 }
-                if (chosen == null)
+                if (chosen == null && !m_declined.Contains(creature))
                 {
                     chosen = creature;
                 }
             }
-            // One roll per search decides whether another creature is attacked.
-            return (chosen != null && m_random.Float(0f, 1f) < m_chaseNonPlayerProbability) ? chosen : null;
+            // One roll for each creature that comes within reach decides whether it is attacked.
+            if (chosen != null && !(m_random.Float(0f, 1f) < m_chaseNonPlayerProbability))
+            {
+                m_declined.Add(chosen);
+                chosen = null;
+            }
+            return chosen;
         }
     }
 }

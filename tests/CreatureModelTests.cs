@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Engine;
 using Game;
@@ -112,6 +113,18 @@ namespace Tests
             }
             Assert.Equal((5, 2), (hits, m.m_punchCounter));
             Assert.True(swing[0] > 0.2f && swing[1] < 0.05f && swing[2] < 0.05f && swing[3] > 0.2f, string.Join(",", swing));
+        }
+
+        // The template's chance (0.3) is taken once for a creature in reach, not on every frame.
+        [Fact]
+        public void CreatureInReachIsAttackedAtTheChance()
+        {
+            Project p = TestHost.World();
+            var attackers = new HashSet<ComponentCreature>();
+            for (int i = 0; i < 200; i++)
+                TestHost.Spawn(p, "OptimusPrime", new Vector3(i / 2 * 10, 0, i % 2)).FindComponent<ComponentHealth>().Attacked += a => attackers.Add(a);
+            TestHost.Run(p, 2f);
+            Assert.InRange(attackers.Count, 30, 100);
         }
 
         [Theory]
