@@ -24,7 +24,7 @@ namespace Tests
                 $"<{n} CraftingId=\"{n}T\" DisplayName=\"{n}T\"{A}/><{n} CraftingId=\"{n}P\" IsPlaceable=\"true\" Type=\"1\"/><{n} CraftingId=\"{n}M\" ModelName=\"Models/PokeBall\" TextureName=\"tex\"/><{n} CraftingId=\"{n}N\" ModelName=\"Models/PokeBall\"/>")) + "</StarBlocks>");
             File.WriteAllText(Path.Combine(d, "x.xdb"), "<Database><EntityTemplate Name=\"Extra\"><ParameterSet Name=\"PokeBall\" InheritanceParent=\"fba0000f-0000-0000-0001-000000000000\">"
                 + P("Index", ball) + P("Show", "false") + P("DisplayName", "X球") + P("Color", "1,2,3") + P("ScaleUV", "0.5,0.5") + P("Scale", "3") + P("TextureSlot", "37,256") + "</ParameterSet></EntityTemplate></Database>");
-            try { TestHost.Load(d); } finally { Directory.Delete(d, true); }
+            TestHost.Load(d);
         }
 
         static Block B(int i) => BlocksManager.Blocks[i];
@@ -100,7 +100,8 @@ namespace Tests
         }
 
         [Fact]
-        public void MacheteVariants() => Weapon(125, "WeaponData");
+        public void MacheteVariants() =>
+            Assert.Equal("使用时召唤闪电劈向瞄准的生物。", Weapon(125, "WeaponData").GetDescription(V(125, 1, I(125, "ThorsHammer"))));
 
         [Fact]
         public void SpearVariants() =>

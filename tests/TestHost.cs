@@ -16,15 +16,23 @@ namespace Tests
     {
         public static string ModFolder => AppContext.BaseDirectory;
 
+        // The extra folders are temporary mods: once the host has read them they are removed.
         public static void Load(params string[] extraModFolders)
         {
             StarCreature.SBdictionary.Clear();
             string[] folders = new string[extraModFolders.Length + 1];
             folders[0] = ModFolder;
             extraModFolders.CopyTo(folders, 1);
-            ModsManager.Initialize(folders);
-            DatabaseManager.Initialize();
-            BlocksManager.Initialize();
+            try
+            {
+                ModsManager.Initialize(folders);
+                DatabaseManager.Initialize();
+                BlocksManager.Initialize();
+            }
+            finally
+            {
+                foreach (string folder in extraModFolders) Directory.Delete(folder, true);
+            }
         }
 
         public static Project World(float shoreLineX = 0f)
