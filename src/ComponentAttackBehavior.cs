@@ -110,7 +110,7 @@ namespace Mod
                 }
             }
             // One roll for each creature that comes within reach decides whether it is attacked.
-            if (chosen != null && !(m_random.Float(0f, 1f) < m_chaseNonPlayerProbability))
+            if (chosen != null && m_random.Float(0f, 1f) >= m_chaseNonPlayerProbability)
             {
                 m_declined.Add(chosen);
                 chosen = null;
