@@ -504,7 +504,6 @@ namespace Mod
             if (m_componentCreature.ComponentHealth.Health > 0f)
             {
                 var mount = m_componentRider?.Mount;
-                position.Y += Bob;
                 v.X += m_headingOffset;
                 float num6 = 0f;
                 float num7 = 0f;
@@ -866,9 +865,8 @@ namespace Mod
             
             else
             {
-                // The tenth power keeps a fish nearly belly-up until late in the death, then the
-                // roll falls off fast.
-                var rollFactor = (float)Math.Pow(1.0 - DeathPhase, 10.0);
+                // The tenth power rolls a fish belly-up early in the death and keeps it there.
+                var rollFactor = 1f - (float)Math.Pow(1.0 - DeathPhase, 10.0);
                 float num18 = 1f - DeathPhase;
                 // Falls toward the side opposite the death cause: the sign comes from the cause
                 // offset along the creature's right.

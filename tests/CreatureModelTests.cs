@@ -128,10 +128,10 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(1f, CreatureCategory.LandOther, -1f, 0.2f)]
-        [InlineData(-1f, CreatureCategory.LandOther, 1f, 0.2f)]
-        [InlineData(1f, CreatureCategory.WaterOther, 0f, -1f)]
-        public void DeadCreatureFallsAwayFromTheCauseOrSinks(float attackerX, CreatureCategory category, float upX, float dy)
+        [InlineData(1f, CreatureCategory.LandOther, -1f, 0f, 0.2f)]
+        [InlineData(-1f, CreatureCategory.LandOther, 1f, 0f, 0.2f)]
+        [InlineData(1f, CreatureCategory.WaterOther, 0f, -1f, -1f)]
+        public void DeadCreatureFallsAwayFromTheCauseOrSinks(float attackerX, CreatureCategory category, float upX, float upY, float dy)
         {
             Project p = TestHost.World();
             Entity e = TestHost.Spawn(p, "OptimusPrime", new Vector3(0, 5, 0));
@@ -143,7 +143,7 @@ namespace Tests
             Assert.Equal(1f, Model(e).DeathPhase);
             Matrix body = Bone(e, "Body");
             Vector3 up = Vector3.TransformNormal(Vector3.UnitY, body);
-            Assert.Equal(upX, up.X, 3);
+            Assert.Equal((upX, upY), (MathF.Round(up.X, 3), MathF.Round(up.Y, 3)));
             Assert.Equal(5f + dy, body.M42, 3);
         }
 
