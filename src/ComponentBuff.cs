@@ -101,6 +101,11 @@ namespace Mod
         private ComponentPlayer m_componentPlayer;
 
         /// <summary>
+        /// 玩家HUD中的Buff标签面板
+        /// </summary>
+        private StackPanelWidget m_stackPanelWidget;
+
+        /// <summary>
         /// 攻击行为
         /// </summary>
         private ComponentAttackBehavior m_componentAttackBehavior;
@@ -635,6 +640,7 @@ namespace Mod
                 //Canvas->CanvasWidget->ControlsContainer->StackPanel
                 CanvasWidget gameWidget =(CanvasWidget)m_componentPlayer.GameWidget.Children.Find<CanvasWidget>("ControlsContainer", throwOnError: true);
                 gameWidget.Children.Add(stackPanelWidget);
+                m_stackPanelWidget = stackPanelWidget;
                 gameWidget.SetWidgetPosition(stackPanelWidget,new Vector2(4,200) );
             }
             //把BuffLabels添加到StackPanel的渲染列表
@@ -666,6 +672,9 @@ namespace Mod
         /// </summary>
         public override void OnEntityRemoved()
         {
+            // The player's panel leaves the HUD with its entity, so a respawned player's panel
+            // is the only one.
+            m_componentPlayer?.GameWidget.Children.Find<CanvasWidget>("ControlsContainer").Children.Remove(m_stackPanelWidget);
             //遍历结束buff效果
             foreach (KeyValuePair<string, Buff> keyValue in Buffs)
             {

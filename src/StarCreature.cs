@@ -971,7 +971,7 @@ namespace Mod
                 {
                     return false;
                 }
-                if (Vector3.Distance(position + distance * direction, creaturePosition) > max)
+                if (Vector3.Distance(position + distance * direction, creaturePosition) > max || Vector3.Distance(position + distance * direction, creaturePosition) < min)
                 {
                     return false;
                 }

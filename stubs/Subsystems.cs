@@ -113,6 +113,7 @@ namespace Game
         public int Count => m_widgets.Count;
         public Widget this[int index] => m_widgets[index];
         public void Add(Widget widget) => m_widgets.Add(widget);
+        public void Remove(Widget widget) => m_widgets.Remove(widget);
 
         // Searches these widgets and, depth first, their children.
         public T Find<T>(string name, bool throwOnError = true) where T : Widget
